@@ -62,5 +62,10 @@ public class JSONPropertyBagTests
         Assert.NotEqual(first, second);
         long seconds = System.Convert.ToInt64(first.Id.Substring(0, 8), 16);
         Assert.InRange(System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - seconds, 0, 5);
+
+        MongoObjectId[] concurrent = new MongoObjectId[200000];
+        System.Threading.Tasks.Parallel.For(0, concurrent.Length, i => concurrent[i] = MongoObjectId.GenerateNewId());
+        Assert.Equal(concurrent.Length, new HashSet<MongoObjectId>(concurrent).Count);
+        Assert.All(concurrent, id => Assert.Equal(first.Id.Substring(8, 8), id.Id.Substring(8, 8)));
     }
 }

@@ -111,7 +111,7 @@ namespace Quavolia.SotA.Operations {
             const int offset = 16;
             uint bytes;
 
-            System.Text.StringBuilder builder = _Builder;
+            System.Text.StringBuilder builder = new System.Text.StringBuilder(_Builder.ToString());
 
             bytes = DateTimeToUnixTimestamp(System.DateTime.UtcNow);
             InsertByteToBuffer(builder, 0, (byte)(bytes >> 24));

@@ -162,6 +162,10 @@ internal class NetworkLogging : MonoBehaviour, MetricsClientInterface_client.IOp
 
         if (this._receivedConnectionErrorTime == 0f)
         {
+            // Exceptions are sent together with their stack trace as one message.
+            if (stackTrace != null && type == LogType.Exception)
+                condition += ' ' + stackTrace;
+
             // If the previous condition was the same as the last condition, ignore it. Spammage!
             if (condition == this._prevCondition)
             {
@@ -171,10 +175,6 @@ internal class NetworkLogging : MonoBehaviour, MetricsClientInterface_client.IOp
             {
                 if (condition.StartsWith("Skipped rendering"))
                     return;
-
-                // Exceptions are sent together with their stack trace as one message.
-                if (stackTrace != null && type == LogType.Exception)
-                    condition += ' ' + stackTrace;
 
                 this._prevCondition = condition;
                 LogEvent(condition, type);

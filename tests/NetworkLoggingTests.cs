@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using ExitGames.Client.Photon;
 using Quavolia.Photon;
@@ -96,7 +97,9 @@ public class NetworkLoggingTests : IDisposable
         Debug.Log("same");
         Debug.Log(string.Empty);
         Debug.Log("Skipped rendering frame 12");
-        Debug.LogException(Record.Exception(Fail));
+        Exception exception = Record.Exception(Fail);
+        Debug.LogException(exception);
+        Debug.LogException(exception);
         Debug.Log(new string('x', 10000));
         Debug.Log("end");
         FramesUntil("[Log] end");
@@ -107,7 +110,7 @@ public class NetworkLoggingTests : IDisposable
         Assert.Equal(Output.IndexOf("[Log] same"), Output.LastIndexOf("[Log] same"));
         Assert.DoesNotContain("[Log] " + nl, Output);
         Assert.DoesNotContain("Skipped rendering", Output);
-        Assert.Matches(@"\[Exception\] InvalidOperationException: boom .*at NetworkLoggingTests\.Fail\(\)", Output);
+        Assert.Single(Regex.Matches(Output, @"\[Exception\] InvalidOperationException: boom .*at NetworkLoggingTests\.Fail\(\)"));
         Assert.Contains("[Log] " + new string('x', 8192) + " ..." + nl, Output);
     }
 

@@ -237,6 +237,7 @@ internal class NetworkLogging : MonoBehaviour, MetricsClientInterface_client.IOp
     {
         if ((this._peer != null) && (this._peer.PeerState != PeerStateValue.Disconnected))
             this._peer.StopThread();
+        Application.RegisterLogCallbackThreaded(null);
     }
 
     private void SendLogMessage(string condition, LogType type)

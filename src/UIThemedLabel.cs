@@ -33,7 +33,8 @@ public class UIThemedLabel : MonoBehaviour
     }
 
     /// <summary>
-    /// Does nothing when no theme exists. A null or unknown name falls back to the theme default.
+    /// Does nothing when no theme or no default style exists. A null or unknown name falls back to
+    /// the theme default.
     /// </summary>
     public static void SetFont(UILabel label, string name)
     {
@@ -51,6 +52,10 @@ public class UIThemedLabel : MonoBehaviour
         if (retVal == null)
         {
             retVal = UITheme.Instance.GetFontDefault();
+        }
+        if (retVal == null)
+        {
+            return;
         }
 
         label.bitmapFont = retVal.m_font;

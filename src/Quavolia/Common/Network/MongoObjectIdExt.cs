@@ -14,15 +14,13 @@ namespace Quavolia.Common.Network {
             // throws here.
             return Owner.TryGetValueAsNullable<MongoObjectId>(
                 key,
-                (Converter<object, MongoObjectId>)(
-                    delegate(object v)
-                    {
-                        if (v is MongoObjectId)
-                            return (MongoObjectId)v;
-                        else
-                            return new MongoObjectId((string)v);
-                    }
-                ),
+                delegate(object v)
+                {
+                    if (v is MongoObjectId)
+                        return (MongoObjectId)v;
+                    else
+                        return new MongoObjectId((string)v);
+                },
                 out ObjectId
             );
         }
